@@ -3,6 +3,7 @@ namespace CryptoManagerLib
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
+    using System.Threading;
     
 
     /// <summary>
@@ -132,6 +133,15 @@ namespace CryptoManagerLib
     }
 
     /// <summary>
+    /// Coclass interface that a caller news up; CoClass makes `new CryptoMgr()` create
+    /// CryptoMgrClass, and ICryptoMgrEvents_Event adds its KeyChanged event.
+    /// </summary>
+    [ComImport, Guid("0C95028E-CE90-4076-A979-AD8289D60784"), CoClass(typeof(CryptoMgrClass))]
+    public interface CryptoMgr : ICryptoMgr, ICryptoMgrEvents_Event
+    {
+    }
+
+    /// <summary>
     /// Second interface of the same server, carrying the AIK generation call; it needs the owner
     /// password, not a key password.
     /// </summary>
@@ -140,6 +150,11 @@ namespace CryptoManagerLib
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)]
         string GenerateAIKKey([MarshalAs(UnmanagedType.BStr), In] string ownerPassword);
+    }
+
+    [ComImport, Guid("EFE905CF-9445-4D95-BB04-F2871069B2D2"), CoClass(typeof(CryptoMgr2Class))]
+    public interface CryptoMgr2 : ICryptoMgr2
+    {
     }
 
     /// <summary>
@@ -158,6 +173,54 @@ namespace CryptoManagerLib
     /// </summary>
     [ComVisible(false)]
     public delegate void ICryptoMgrEvents_KeyChangedEventHandler([In, MarshalAs(UnmanagedType.BStr)] string uuid);
+
+    /// <summary>
+    /// Managed view of ICryptoMgrEvents; when a caller subscribes to KeyChanged, the runtime
+    /// creates the provider named here with the server object as its container.
+    /// </summary>
+    [ComEventInterface(typeof(ICryptoMgrEvents), typeof(ICryptoMgrEvents_EventProvider))]
+    public interface ICryptoMgrEvents_Event
+    {
+        event ICryptoMgrEvents_KeyChangedEventHandler KeyChanged;
+    }
+
+    internal sealed partial class ICryptoMgrEvents_EventProvider
+    {
+        /// <summary>
+        /// C# reserves the names add_KeyChanged and remove_KeyChanged, so the event is implemented
+        /// explicitly and its accessors call those methods.
+        /// </summary>
+        event ICryptoMgrEvents_KeyChangedEventHandler ICryptoMgrEvents_Event.KeyChanged
+        {
+            add { add_KeyChanged(value); }
+            remove { remove_KeyChanged(value); }
+        }
+        /// <summary>
+        /// Called by Dispose: unadvises every sink still in the list and releases the connection
+        /// point, under the same lock as add and remove, as removing the last sink does.
+        /// </summary>
+        public void Finalize()
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (ICryptoMgrEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+    }
 
     /// <summary>
     /// Handle-based session API: Open returns an int handle that later calls take, and Close
@@ -184,6 +247,11 @@ namespace CryptoManagerLib
         Array KeyOperate([In] int hdl, [In] SESSION_KEY_OPERATION_TYPE operateType, [MarshalAs(UnmanagedType.BStr), In] string tkuuid, [In] KEY_STORAGE_TYPE kst, [In] bool IsProtected, [MarshalAs(UnmanagedType.BStr), In] string Password, [In, MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_UI1)] Array xData, [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_UI4), In] Array pcrList, [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_UI1), In] Array operateSecret);
     }
 
+    [ComImport, Guid("70501E08-3CB5-428E-AC46-663AA2C829B8"), CoClass(typeof(SessionCryptoManagerClass))]
+    public interface SessionCryptoManager : ISessionCryptoManager
+    {
+    }
+
     [ComImport, Guid("AB42711B-B955-486D-AFFA-C06CADA03E79"), TypeLibType((short) 0x10c0)]
     public interface IWSKS
     {
@@ -204,6 +272,11 @@ namespace CryptoManagerLib
         /// </summary>
         [DispId(3), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)]
         string GenerateKeyEx([In] uint StorageType, [In] uint BitLength, [In] ushort EncScheme, [In] ushort SigScheme, [In] ushort Usage, [In] bool IsMigratable, [In] bool IsProtected, [MarshalAs(UnmanagedType.BStr), In] string Password, [In, MarshalAs(UnmanagedType.BStr)] string uuid);
+    }
+
+    [ComImport, Guid("AB42711B-B955-486D-AFFA-C06CADA03E79"), CoClass(typeof(WSKSClass))]
+    public interface WSKS : IWSKS
+    {
     }
 
     /// <summary>

@@ -106,6 +106,10 @@ namespace CryptoManagerLib
         public virtual extern void Fire();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0x71)]
         public virtual extern bool IsTPMAvailable();
+        /// <summary>
+        /// The runtime implements this event through ICryptoMgrEvents_Event's event provider.
+        /// </summary>
+        public virtual extern event ICryptoMgrEvents_KeyChangedEventHandler KeyChanged;
     }
     [TypeLibType(TypeLibTypeFlags.FHidden)]
     [ClassInterface(ClassInterfaceType.None)]
