@@ -10,7 +10,7 @@ namespace CryptoManagerLib
     /// COM interface for the crypto service; DispIds bind each member to the server's dispatch
     /// table, so renumbering or reordering breaks late-bound callers and vtable calls alike.
     /// </summary>
-    [ComImport, Guid("0C95028E-CE90-4076-A979-AD8289D60784"), TypeLibType((short) 0x10c0)]
+    [ComImport, Guid("0C95028E-CE90-4076-A979-AD8289D60784"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     public interface ICryptoMgr
     {
         /// <summary>
@@ -145,7 +145,7 @@ namespace CryptoManagerLib
     /// Second interface of the same server, carrying the AIK generation call; it needs the owner
     /// password, not a key password.
     /// </summary>
-    [ComImport, Guid("EFE905CF-9445-4D95-BB04-F2871069B2D2"), TypeLibType((short) 0x10c0)]
+    [ComImport, Guid("EFE905CF-9445-4D95-BB04-F2871069B2D2"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     public interface ICryptoMgr2
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)]
@@ -161,7 +161,7 @@ namespace CryptoManagerLib
     /// Dispatch-only event source; the server raises KeyChanged through IDispatch with DispId 1, so
     /// the DispId must stay 1.
     /// </summary>
-    [ComImport, Guid("49C911CD-16B7-41A0-856E-0DBAEF28E12B"), TypeLibType((short) 0x1000), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("49C911CD-16B7-41A0-856E-0DBAEF28E12B"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ICryptoMgrEvents
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -226,7 +226,7 @@ namespace CryptoManagerLib
     /// Handle-based session API: Open returns an int handle that later calls take, and Close
     /// releases it.
     /// </summary>
-    [ComImport, Guid("70501E08-3CB5-428E-AC46-663AA2C829B8"), TypeLibType((short) 0x10c0)]
+    [ComImport, Guid("70501E08-3CB5-428E-AC46-663AA2C829B8"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     public interface ISessionCryptoManager
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -252,7 +252,7 @@ namespace CryptoManagerLib
     {
     }
 
-    [ComImport, Guid("AB42711B-B955-486D-AFFA-C06CADA03E79"), TypeLibType((short) 0x10c0)]
+    [ComImport, Guid("AB42711B-B955-486D-AFFA-C06CADA03E79"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     public interface IWSKS
     {
         /// <summary>
@@ -327,7 +327,7 @@ namespace CryptoManagerLib
     /// Coclass for the session manager; members must repeat the interface DispIds so calls through
     /// the class reach the same server methods.
     /// </summary>
-    [ComImport, Guid("E941351D-4622-4900-99C0-EF4B26975C86"), TypeLibType((short) 2), ClassInterface((short) 0)]
+    [ComImport, Guid("E941351D-4622-4900-99C0-EF4B26975C86"), TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None)]
     public class SessionCryptoManagerClass : ISessionCryptoManager, SessionCryptoManager
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1)]
@@ -353,7 +353,7 @@ namespace CryptoManagerLib
     /// <summary>
     /// Coclass for the workstation key service; its DispIds must match IWSKS.
     /// </summary>
-    [ComImport, Guid("6A5D8EA0-9D97-4DB2-A1D6-EB132E24902F"), TypeLibType((short) 2), ClassInterface((short) 0)]
+    [ComImport, Guid("6A5D8EA0-9D97-4DB2-A1D6-EB132E24902F"), TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None)]
     public class WSKSClass : IWSKS, WSKS
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1)]
