@@ -141,29 +141,11 @@ namespace CryptoManagerLib
         private void Init()
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint = null;
-            Guid eventsGuid = new Guid(new byte[]
-            {
-                205,
-                17,
-                201,
-                73,
-                183,
-                22,
-                160,
-                65,
-                133,
-                110,
-                13,
-                186,
-                239,
-                40,
-                225,
-                43
-            });
+            Guid eventsGuid = typeof(ICryptoMgrEvents).GUID;
             // The ComTypes signature returns void, so a failing HRESULT surfaces as an exception
             // here and the fields after it stay unset.
             m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out connectionPoint);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+            m_ConnectionPoint = connectionPoint;
             // A new list is made on every Init because remove_KeyChanged sets it to null once the
             // last sink is gone.
             m_aEventSinkHelpers = new System.Collections.ArrayList();
