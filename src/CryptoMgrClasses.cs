@@ -121,13 +121,12 @@ namespace CryptoManagerLib
         /// </summary>
         public ICryptoMgrEvents_KeyChangedEventHandler m_KeyChangedDelegate;
         public int m_dwCookie;
-        public void KeyChanged(string key)
+        public void KeyChanged(string uuid)
         {
             // A notification with no delegate is dropped.
             if (m_KeyChangedDelegate != null)
             {
-                m_KeyChangedDelegate.Invoke(key);
-                return;
+                m_KeyChangedDelegate.Invoke(uuid);
             }
         }
         internal ICryptoMgrEvents_SinkHelper()
